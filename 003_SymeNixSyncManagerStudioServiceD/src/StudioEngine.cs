@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SymeNix.SyncManager.MSMCommon.Data;
 using System.Data;
 using System.Data.OracleClient;
 using System.Data.Common;
@@ -592,9 +591,9 @@ namespace SymeNix.SyncManager.StudioService.Data
 
                     x = sw.GetStringBuilder().ToString();
 
-                    // Replaces every occurrence of the placeholder text in the XML with
-                    // Studio.SubscriptionID.
-                    x = x.Replace("{SubscriptionID}", Studio.SubscriptionID);
+                    // Replaces every occurrence of the placeholder text in the XML with the
+                    // SubscriptionID argument.
+                    x = x.Replace("{SubscriptionID}", SubscriptionID);
                 }
             }
 

@@ -1,9 +1,25 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 namespace SymeNix.SyncManager.MSMCommon.Models
 {
     using System.Runtime.Serialization;
+
+    /// <summary>
+    /// Base of the models: each property setter calls OnPropertyChanged with its own name.
+    /// </summary>
+    public class BaseModel : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(String PropertyName)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(PropertyName));
+        }
+    }
 
     /// <summary>
     /// WCF base result; callers check ResultStatus before using a derived Result.
