@@ -151,7 +151,7 @@ namespace SymeNix.SyncManager.GlicemyExport
                 outStream.AutoFlush = true;
 
                 XmlSerializer serializer = new XmlSerializer(typeof(CenterData));
-                outStream.WriteLine("<CenterData xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://sync.service.example/SyncService\">");
+                outStream.WriteLine("<CenterData xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://syncservice.example/SyncService\">");
                 outStream.WriteLine("<Patients>");
 
                 int patientNumber = 0;
