@@ -1,0 +1,3 @@
+DELETE FROM TaskConditions
+WHERE ID_TaskCondition = @ID_TaskCondition;
+SELECT @@ROWCOUNT;

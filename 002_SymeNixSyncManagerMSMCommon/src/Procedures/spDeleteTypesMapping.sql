@@ -1,0 +1,3 @@
+DELETE FROM TypesMapping
+WHERE ID_TypeMapping = @ID_TypeMapping;
+SELECT @@ROWCOUNT;

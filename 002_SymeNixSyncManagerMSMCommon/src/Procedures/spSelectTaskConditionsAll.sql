@@ -1,0 +1,3 @@
+SELECT ID_TaskCondition, ID_Task, SourceField, DestinationField, Condition
+FROM TaskConditions
+ORDER BY ID_TaskCondition;
