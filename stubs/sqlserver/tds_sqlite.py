@@ -176,13 +176,13 @@ class Session:
 
     def statement(self, sql, parameters, done, more):
         if re.match(r'SET\s', sql, re.I):
-            return struct.pack('<BHHQ', done, more, 0, 0)
+            return done_token(done, more)
         reseed = CHECKIDENT.match(sql)
         if reseed:
             changed = self.db.execute('UPDATE __identity SET current = ? WHERE tbl = ?', (int(reseed.group(2)), name_of(reseed.group(1)))).rowcount
             if changed != 1:
                 raise ValueError("Cannot check identity column for table '%s'." % reseed.group(1))
-            return struct.pack('<BHHQ', done, more, 0, 0)
+            return done_token(done, more)
         table = re.match(r'CREATE\s+TABLE\s+([^\s(]+)', sql, re.I)
         identities = IDENTITY_COLUMN.findall(sql) if table else []
         if table:  # IDENTITY columns become plain ones numbered by a trigger; (MAX) a length SQLite reads
@@ -194,8 +194,8 @@ class Session:
         if cursor.description is None:
             command = sql.split(None, 1)[0].upper()
             if command in CURCMD and cursor.rowcount >= 0:
-                return struct.pack('<BHHQ', done, more | DONE_COUNT, CURCMD[command], cursor.rowcount)
-            return struct.pack('<BHHQ', done, more, 0, 0)
+                return done_token(done, more | DONE_COUNT, CURCMD[command], cursor.rowcount)
+            return done_token(done, more)
         rows = cursor.fetchall()
         columns = self.columns(sql, [d[0] for d in cursor.description], rows)
         tokens = b'\x81' + struct.pack('<H', len(columns))
@@ -203,7 +203,7 @@ class Session:
             tokens += struct.pack('<IH', 0, 1) + column.type_info() + b_varchar(column.name)
         for row in rows:
             tokens += b'\xd1' + b''.join(c.encode(v) for c, v in zip(columns, row))
-        return tokens + struct.pack('<BHHQ', done, more | DONE_COUNT, CURCMD['SELECT'], len(rows))
+        return tokens + done_token(done, more | DONE_COUNT, CURCMD['SELECT'], len(rows))
 
     def columns(self, sql, names, rows):
         """Declared types of a query's columns, read from a temporary view of it."""
@@ -245,6 +245,11 @@ def split_statements(sql):
     # Leading comments are dropped, so that each statement starts with its keyword.
     statements = [re.sub(r'^(\s|--[^\n]*)*', '', s).strip() for s in statements]
     return [s for s in statements if s]
+
+
+def done_token(kind, status=0, command=0, count=0):
+    """DONE, DONEPROC or DONEINPROC: status, current command and row count."""
+    return struct.pack('<BHHQ', kind, status, command, count)
 
 
 def error_token(message):
@@ -322,7 +327,7 @@ def rpc(session, data):
     if len(parameters) != len(values) - 2:
         raise ValueError('A parameter name has been given more than once.')
     tokens, status = session.run(values[0][1], parameters, DONEINPROC)
-    return tokens + b'\x79' + struct.pack('<i', 0) + struct.pack('<BHHQ', DONEPROC, status, 0, 0)
+    return tokens + b'\x79' + struct.pack('<i', 0) + done_token(DONEPROC, status)
 
 
 def transaction(session, data):
@@ -331,13 +336,13 @@ def transaction(session, data):
     if request == 5:
         session.db.execute('BEGIN')
         session.transaction += 1
-        change = bytes([8, 8]) + struct.pack('<Q', session.transaction) + b'\x00'
+        change = envchange(8, b'\x08' + struct.pack('<Q', session.transaction), b'\x00')
     elif request in (7, 8):
         session.db.execute('COMMIT' if request == 7 else 'ROLLBACK')
-        change = bytes([9 if request == 7 else 10, 0, 8]) + struct.pack('<Q', session.transaction)
+        change = envchange(9 if request == 7 else 10, b'\x00', b'\x08' + struct.pack('<Q', session.transaction))
     else:
         raise ValueError('Transaction request %d is not supported by the stand-in.' % request)
-    return b'\xe3' + struct.pack('<H', len(change)) + change + struct.pack('<BHHQ', DONE, 0, 0, 0)
+    return change + done_token(DONE)
 
 
 def envchange(kind, new, old):
@@ -354,7 +359,7 @@ def login(data):
     tokens = envchange(1, b_varchar(database), b_varchar('master'))
     tokens += envchange(7, bytes([5]) + COLLATION, b'\x00')
     tokens += envchange(4, b_varchar(str(packet_size)), b_varchar('4096'))
-    tokens += b'\xad' + struct.pack('<H', len(ack)) + ack + struct.pack('<BHHQ', DONE, 0, 0, 0)
+    tokens += b'\xad' + struct.pack('<H', len(ack)) + ack + done_token(DONE)
     return tokens, packet_size
 
 
@@ -427,17 +432,17 @@ def serve(sock, path):
                     reply, packet_size = login(data)
                 elif kind == 0x01:
                     tokens, error = session.run(data[struct.unpack_from('<I', data)[0]:].decode('utf-16-le'), {}, DONE)
-                    reply = tokens + (struct.pack('<BHHQ', DONE, error, 0, 0) if error or not tokens else b'')
+                    reply = tokens + (done_token(DONE, error) if error or not tokens else b'')
                 elif kind == 0x03:
                     reply = rpc(session, data)
                 elif kind == 0x0E:
                     reply = transaction(session, data)
                 elif kind == 0x06:
-                    reply = struct.pack('<BHHQ', DONE, DONE_ATTN, 0, 0)
+                    reply = done_token(DONE, DONE_ATTN)
                 else:
                     raise ValueError('Request type 0x%02X is not supported by the stand-in.' % kind)
             except (sqlite3.Error, ValueError, TypeError, struct.error) as error:
-                reply = error_token(str(error)) + struct.pack('<BHHQ', DONE, DONE_ERROR, 0, 0)
+                reply = error_token(str(error)) + done_token(DONE, DONE_ERROR)
             send(sock, reply, packet_size)
     except (ConnectionError, OSError):
         return
