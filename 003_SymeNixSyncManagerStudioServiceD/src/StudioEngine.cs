@@ -282,9 +282,10 @@ namespace SymeNix.SyncManager.StudioService.Data
             if (m_DataAccess.DBEngineType == DBEngineType.SqlServer)
             {
                 m_DataAccess.AddParameter("@DateFrom", SqlDbType.DateTime, DateFrom.Date);
-                // Widens DateTo to the last millisecond of its day. For example, 10 March 15:00
-                // becomes 10 March 23:59:59.999, so the whole day is included.
-                m_DataAccess.AddParameter("@DateTo", SqlDbType.DateTime, DateTo.Date.AddDays(1).AddMilliseconds(-1));
+                // Widens DateTo to the last moment of its day that DATETIME holds. For example,
+                // 10 March 15:00 becomes 10 March 23:59:59.997, so the whole day is included
+                // (.999 would round up to 11 March 00:00).
+                m_DataAccess.AddParameter("@DateTo", SqlDbType.DateTime, DateTo.Date.AddDays(1).AddMilliseconds(-3));
             }
             else if (m_DataAccess.DBEngineType == DBEngineType.Oracle)
             {
@@ -478,6 +479,7 @@ namespace SymeNix.SyncManager.StudioService.Data
                     var curKey = string.Empty;
                     while (FifoKeys.Count != 0)
                     {
+                        var keysLeft = FifoKeys.Count;
                         try
                         {
                             ms = new MealSetting();
@@ -500,12 +502,16 @@ namespace SymeNix.SyncManager.StudioService.Data
                             curKey = FifoKeys.Peek();
                             ms.EndTime = TimeSpan.FromMinutes(Convert.ToInt32(dR[curKey]));
                             // When the trailing Night becomes the start, Peek on the empty queue
-                            // throws. The empty catch then ends the row because the queue is
+                            // throws. The catch then ends the row because the queue is
                             // empty. A bad value in a column also drops only that setting.
                             MealSetting.Add(ms);
                         }
                         catch (Exception)
                         {
+                            // An error before any Dequeue (a null IdAna, a missing column) drops
+                            // the key at the head, so the row still ends.
+                            if (FifoKeys.Count == keysLeft)
+                                FifoKeys.Dequeue();
                         }
 
                     }
@@ -533,6 +539,7 @@ namespace SymeNix.SyncManager.StudioService.Data
                     var curKey = string.Empty;
                     while (FifoKeys.Count != 0)
                     {
+                        var keysLeft = FifoKeys.Count;
                         try
                         {
                             ms = new MealSetting();
@@ -554,6 +561,8 @@ namespace SymeNix.SyncManager.StudioService.Data
                         }
                         catch (Exception)
                         {
+                            if (FifoKeys.Count == keysLeft)
+                                FifoKeys.Dequeue();
                         }
 
                     }

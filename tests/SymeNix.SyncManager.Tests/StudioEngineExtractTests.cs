@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using SymeNix.SyncManager.MSMCommon.DataAccess;
 using SymeNix.SyncManager.StudioService.Data;
 using Xunit;
@@ -75,6 +76,13 @@ namespace SymeNix.SyncManager.Tests
             Assert.Equal(new object[] { Gender.NotAvailable, string.Empty, "Centro Sud" }, new object[] { p20.Gender, p20.CodiceAMD, p20.CenterName });
             Assert.Equal(11, p20.MealSettings.Count);
             Assert.Equal(Tags.Night, p20.GlicemyDatas.Single().Tag);
+
+            // A meal-setting query without the Bedtime column still ends; PostDinner, which ends there, is dropped.
+            var noBedtime = MainWindowQueries();
+            noBedtime["MealSetting"] = noBedtime["MealSetting"].Replace(" ,Pasto8 AS Bedtime", string.Empty);
+            var extraction = Task.Run(() => { using (var engine = Engine(noBedtime)) return engine.ExtractFromCenter(1, from, to); });
+            Assert.True(extraction.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal(6, extraction.Result.Patients.Single(p => p.IdAna == 10).MealSettings.Count);
         }
 
         [Fact]
@@ -104,6 +112,12 @@ namespace SymeNix.SyncManager.Tests
             // From the start of 5 March to the end of 6 March, whatever the hours given.
             Assert.Equal(new[] { 95, 160, 140 }, days.Patients.Single(p => p.IdAna == 10).GlicemyDatas.OrderBy(g => g.Date).Select(g => g.Value));
             Assert.Empty(days.Patients.Single(p => p.IdAna == 11).GlicemyDatas);
+
+            // The same for a studio's meal settings without the Bedtime column.
+            queries["MealSetting"] = queries["MealSetting"].Replace(" ,Pasto8 AS Bedtime", string.Empty);
+            var extraction = Task.Run(() => { using (var engine = Engine(queries)) return engine.Extract("AMD-N01", new DateTime(2024, 3, 5), new DateTime(2024, 3, 6)); });
+            Assert.True(extraction.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal(6, extraction.Result.Patients.Single(p => p.IdAna == 10).MealSettings.Count);
         }
     }
 }
