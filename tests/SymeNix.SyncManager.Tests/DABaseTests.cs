@@ -154,16 +154,20 @@ namespace SymeNix.SyncManager.Tests
         [Fact]
         public void GetAllEntitiesSetsThePropertiesOfTheSameNameAndType()
         {
-            Run("CREATE TABLE Entities (Id BIGINT NOT NULL PRIMARY KEY, Name VARCHAR(50), N BIGINT); INSERT INTO Entities VALUES (1, 'one', 5); INSERT INTO Entities VALUES (2, 'two', 6)");
+            Run("CREATE TABLE Entities (Id BIGINT NOT NULL PRIMARY KEY, Name VARCHAR(50), N INT); INSERT INTO Entities VALUES (1, 'one', 5); INSERT INTO Entities VALUES (2, 'two', 6)");
             using (var db = Base("SELECT Id, Name, N FROM Entities ORDER BY Id"))
             {
                 var entities = db.GetAllEntities<Entity>(db.ExecuteReader());
 
                 Assert.Equal(new long[] { 1, 2 }, entities.Select(e => e.Id));
                 Assert.Equal(new[] { "one", "two" }, entities.Select(e => e.Name));
-                // N is a BIGINT column, an Int64, and the property an Int32: it is skipped.
-                Assert.All(entities, e => Assert.Equal(0, e.N));
+                Assert.Equal(new[] { 5, 6 }, entities.Select(e => e.N));
             }
+            // A BIGINT column, an Int64, for the Int32 property N, or no column for N at all, throws.
+            using (var db = Base("SELECT Id, Name, Id AS N FROM Entities"))
+                Assert.Throws<ArgumentException>(() => db.GetAllEntities<Entity>(db.ExecuteReader()));
+            using (var db = Base("SELECT Id, Name FROM Entities"))
+                Assert.Throws<IndexOutOfRangeException>(() => db.GetAllEntities<Entity>(db.ExecuteReader()));
         }
 
         [Fact]

@@ -512,8 +512,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
 
         /// <summary>
         /// Assigns columns by property name without converting; a value whose type does not match,
-        /// or a property with no matching column, is skipped silently because the error is
-        /// swallowed.
+        /// or a property with no matching column, throws.
         /// </summary>
         public T GetEntity<T>(DbDataReader Reader, T Destination, List<PropertyInfo> Properties)
         {
@@ -530,6 +529,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 });
                 return Destination;
@@ -570,6 +570,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 });
                 return Destination;
