@@ -45,9 +45,10 @@ namespace SymeNix.SyncManager.MSMCommon.Business
 
         private static void LoadMappings()
         {
-            // Reads the "MSMConnectionString" entry from configuration, not the static
-            // ConnectionString field; a missing entry throws a NullReferenceException here.
-            var dalF = new DAL_TypesMapping(ConfigurationManager.ConnectionStrings["MSMConnectionString"].ConnectionString);
+            // Reads the static ConnectionString field or, where it is not set, the
+            // "MSMConnectionString" entry from configuration; a missing entry then throws a
+            // NullReferenceException here.
+            var dalF = new DAL_TypesMapping(ConnectionString ?? ConfigurationManager.ConnectionStrings["MSMConnectionString"].ConnectionString);
             var list = dalF.SelectTypesMappingAll();
 
             LoadMappings(list);
