@@ -127,7 +127,7 @@ namespace SymeNix.SyncManager.GlicemyExport
                         centersNoAMD = cn.SetCodiciAMD(centersNoAMD);
                         centersNoAMD.ForEach(c =>
                         {
-                            outResult.Patients.FindAll(p => p.CenterName == c.Descrizione).ForEach(
+                            outResult.Patients.FindAll(p => string.Equals(p.CenterName, c.Descrizione, StringComparison.OrdinalIgnoreCase)).ForEach(
                                 p =>
                                 {
                                     p.CodiceAMD = c.CodiceAMD;
@@ -145,9 +145,10 @@ namespace SymeNix.SyncManager.GlicemyExport
 
         private void ExportToFile(string fileName, CenterData outResult)
         {
+            StreamWriter outStream = null;
             try
             {
-                StreamWriter outStream = new StreamWriter(fileName);
+                outStream = new StreamWriter(fileName);
                 outStream.AutoFlush = true;
 
                 XmlSerializer serializer = new XmlSerializer(typeof(CenterData));
@@ -160,8 +161,8 @@ namespace SymeNix.SyncManager.GlicemyExport
                     patientNumber = outResult.Patients.IndexOf(patient);
                     Dispatcher.Invoke(new Action(() => txtWaiting.Text = string.Format("Paziente {0}/{1} - glicemia {2}/{3}", patientNumber, outResult.Patients.Count, 00, patient.GlicemyDatas.Count)));
                     outStream.WriteLine("<PatientData>");
-                    outStream.WriteLine(string.Format("<CenterName>{0}</CenterName>", patient.CenterName));
-                    outStream.WriteLine(string.Format("<CodiceAMD>{0}</CodiceAMD>", patient.CodiceAMD));
+                    outStream.WriteLine(string.Format("<CenterName>{0}</CenterName>", System.Security.SecurityElement.Escape(patient.CenterName)));
+                    outStream.WriteLine(string.Format("<CodiceAMD>{0}</CodiceAMD>", System.Security.SecurityElement.Escape(patient.CodiceAMD)));
                     outStream.WriteLine(string.Format("<Gender>{0}</Gender>", patient.Gender));
 
                     outStream.WriteLine("<GlicemyDatas>");
@@ -212,6 +213,11 @@ namespace SymeNix.SyncManager.GlicemyExport
             {
                 throw;
             }
+            finally
+            {
+                if (outStream != null)
+                    outStream.Close();
+            }
         }
 
         private void Convert_Click(object sender, RoutedEventArgs e)
@@ -232,43 +238,47 @@ namespace SymeNix.SyncManager.GlicemyExport
                     {
                         using (StringWriter sw = new StringWriter())
                         {
-                            FileStream fstream = File.OpenRead(fileDialog.FileName);
-
-                            DataContractSerializer deserializer = new DataContractSerializer(typeof(CenterData));
-                            CenterData outResult = (CenterData)deserializer.ReadObject(fstream);
-
-                            StreamWriter strwriter = new StreamWriter(saveDialog.FileName);
-                            strwriter.AutoFlush = true;
-                            string headerString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}{0}{11}{0}{12}{0}",
-                                                        CultureInfo.CurrentCulture.TextInfo.ListSeparator, "PatientCode", "CenterName", "CodiceAMD", "Gender", "Year Of Birth",
-                                                        "Min Value Pre Meal", "Max Value Pre Meal", "Min Value Post Meal", "Max Value Post Meal",
-                                                        "Glicemy Date", "Glicemy Tag", "Glicemy Value");
-
-                            Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt => headerString += string.Format("Start {1}{0}End {1}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, mt));
-
-                            strwriter.WriteLine(headerString);
-
-                            outResult.Patients.ForEach(patient =>
+                            CenterData outResult;
+                            using (FileStream fstream = File.OpenRead(fileDialog.FileName))
                             {
-                                string patientString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}",
-                                                         CultureInfo.CurrentCulture.TextInfo.ListSeparator, patient.PatientCode, patient.CenterName, patient.CodiceAMD, patient.Gender, patient.YearOfBirth,
-                                                         patient.MinValuePreMeal, patient.MaxValuePreMeal, patient.MinValuePostMeal, patient.MaxValuePostMeal);
+                                DataContractSerializer deserializer = new DataContractSerializer(typeof(CenterData));
+                                outResult = (CenterData)deserializer.ReadObject(fstream);
+                            }
 
-                                string mealString = string.Empty;
-                                Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt =>
+                            using (StreamWriter strwriter = new StreamWriter(saveDialog.FileName))
+                            {
+                                strwriter.AutoFlush = true;
+                                string headerString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}{0}{11}{0}{12}{0}",
+                                                            CultureInfo.CurrentCulture.TextInfo.ListSeparator, "PatientCode", "CenterName", "CodiceAMD", "Gender", "Year Of Birth",
+                                                            "Min Value Pre Meal", "Max Value Pre Meal", "Min Value Post Meal", "Max Value Post Meal",
+                                                            "Glicemy Date", "Glicemy Tag", "Glicemy Value");
+
+                                Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt => headerString += string.Format("Start {1}{0}End {1}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, mt));
+
+                                strwriter.WriteLine(headerString);
+
+                                outResult.Patients.ForEach(patient =>
                                 {
-                                    MealSetting ms = patient.MealSettings.FirstOrDefault<MealSetting>(pmt => ((object)pmt.MealType).ToString() == mt);
-                                    mealString += string.Format("{1}{0}{2}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, ms != null ? ms.StartTime.ToString() : string.Empty, ms != null ? ms.EndTime.ToString() : string.Empty);
-                                });
+                                    string patientString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}",
+                                                             CultureInfo.CurrentCulture.TextInfo.ListSeparator, patient.PatientCode, patient.CenterName, patient.CodiceAMD, patient.Gender, patient.YearOfBirth,
+                                                             patient.MinValuePreMeal, patient.MaxValuePreMeal, patient.MinValuePostMeal, patient.MaxValuePostMeal);
 
-                                patient.GlicemyDatas.ForEach(glicemy =>
-                                {
-                                    string glicemyString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}",
-                                                            CultureInfo.CurrentCulture.TextInfo.ListSeparator, patientString, glicemy.Date, glicemy.Tag, glicemy.Value, mealString);
+                                    string mealString = string.Empty;
+                                    Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt =>
+                                    {
+                                        MealSetting ms = patient.MealSettings.FirstOrDefault<MealSetting>(pmt => ((object)pmt.MealType).ToString() == mt);
+                                        mealString += string.Format("{1}{0}{2}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, ms != null ? ms.StartTime.ToString() : string.Empty, ms != null ? ms.EndTime.ToString() : string.Empty);
+                                    });
 
-                                    strwriter.WriteLine(glicemyString);
+                                    patient.GlicemyDatas.ForEach(glicemy =>
+                                    {
+                                        string glicemyString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}",
+                                                                CultureInfo.CurrentCulture.TextInfo.ListSeparator, patientString, glicemy.Date, glicemy.Tag, glicemy.Value, mealString);
+
+                                        strwriter.WriteLine(glicemyString);
+                                    });
                                 });
-                            });
+                            }
                             MessageBox.Show("Conversione effettuata con successo", "", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                     }
@@ -654,7 +664,7 @@ namespace SymeNix.SyncManager.GlicemyExport
                 char x = ' ';
                 string Result = "";
                 Password = pws.ToUpper().Trim();
-                for (int i = 1; i <= pws.Length; i++)
+                for (int i = 1; i <= pws.Trim().Length; i++)
                 {
                     x = System.Convert.ToChar(Password.Substring(0, 1));
                     Password = Password.Substring(1, Password.Length - 1);
