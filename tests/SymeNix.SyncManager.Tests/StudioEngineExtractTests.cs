@@ -40,7 +40,7 @@ namespace SymeNix.SyncManager.Tests
         }
 
         [Fact]
-        public void ExtractFromCenterReadsOneCentreOrAllWithMainWindowsQueries()
+        public async Task ExtractFromCenterReadsOneCentreOrAllWithMainWindowsQueries()
         {
             var from = new DateTime(2024, 3, 1);
             var to = new DateTime(2024, 3, 31);
@@ -81,12 +81,12 @@ namespace SymeNix.SyncManager.Tests
             var noBedtime = MainWindowQueries();
             noBedtime["MealSetting"] = noBedtime["MealSetting"].Replace(" ,Pasto8 AS Bedtime", string.Empty);
             var extraction = Task.Run(() => { using (var engine = Engine(noBedtime)) return engine.ExtractFromCenter(1, from, to); });
-            Assert.True(extraction.Wait(TimeSpan.FromSeconds(20)));
-            Assert.Equal(6, extraction.Result.Patients.Single(p => p.IdAna == 10).MealSettings.Count);
+            Assert.Same(extraction, await Task.WhenAny(extraction, Task.Delay(TimeSpan.FromSeconds(20))));
+            Assert.Equal(6, (await extraction).Patients.Single(p => p.IdAna == 10).MealSettings.Count);
         }
 
         [Fact]
-        public void ExtractFindsTheStudioByItsCodeAndTakesWholeDays()
+        public async Task ExtractFindsTheStudioByItsCodeAndTakesWholeDays()
         {
             var centre = MainWindowQueries();
             var queries = new Dictionary<string, string>
@@ -116,8 +116,8 @@ namespace SymeNix.SyncManager.Tests
             // The same for a studio's meal settings without the Bedtime column.
             queries["MealSetting"] = queries["MealSetting"].Replace(" ,Pasto8 AS Bedtime", string.Empty);
             var extraction = Task.Run(() => { using (var engine = Engine(queries)) return engine.Extract("AMD-N01", new DateTime(2024, 3, 5), new DateTime(2024, 3, 6)); });
-            Assert.True(extraction.Wait(TimeSpan.FromSeconds(20)));
-            Assert.Equal(6, extraction.Result.Patients.Single(p => p.IdAna == 10).MealSettings.Count);
+            Assert.Same(extraction, await Task.WhenAny(extraction, Task.Delay(TimeSpan.FromSeconds(20))));
+            Assert.Equal(6, (await extraction).Patients.Single(p => p.IdAna == 10).MealSettings.Count);
         }
     }
 }
