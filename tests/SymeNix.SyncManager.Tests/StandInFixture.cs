@@ -25,7 +25,7 @@ namespace SymeNix.SyncManager.Tests
             var port = new SqlConnectionStringBuilder(ConnectionString).DataSource.Split(',')[1];
             var arguments = string.Format("\"{0}\" --port {1} --db \"{2}\" --init \"{3}\" \"{4}\"",
                 RootPath("stubs/sqlserver/tds_sqlite.py"), port, m_Database,
-                RootPath("stubs/sqlserver/etweb.sql"), RootPath("002_SymeNixSyncManagerMSMCommon/src/Schema/MSMCommon.sql"));
+                RootPath("stubs/sqlserver/etweb.sql"), RootPath("SymeNix.SyncManager.MSMCommon/src/Schema/MSMCommon.sql"));
 
             m_Process = Process.Start(new ProcessStartInfo("python3", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
             // The stand-in prints its first line once it listens; it prints nothing if it fails.

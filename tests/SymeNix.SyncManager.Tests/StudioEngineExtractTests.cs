@@ -25,7 +25,7 @@ namespace SymeNix.SyncManager.Tests
         /// </summary>
         private static Dictionary<string, string> MainWindowQueries()
         {
-            var source = File.ReadAllText(StandInFixture.RootPath("001_SymeNixSyncManagerGlicemyExport/src/MainWindow.xaml.cs"));
+            var source = File.ReadAllText(StandInFixture.RootPath("SymeNix.SyncManager.GlicemyExport/src/MainWindow.xaml.cs"));
             var start = source.IndexOf("DBEngineType.SqlServer");
             var sqlServer = source.Substring(start, source.IndexOf("DBEngineType.Oracle", start) - start);
             return Regex.Matches(sqlServer, "SetQuery\\(\"(\\w+)\", \"([^\"]*)\"\\)").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
