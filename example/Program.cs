@@ -34,7 +34,7 @@ namespace SymeNix.SyncManager.Example
             dal.InsertTypesMapping("System.DateTime", "System.Nullable`1[System.DateTime]", "DATETIME", "DATE");
             TypeMappingLoader.LoadMappings(dal.SelectTypesMappingAll());
 
-            var mapping = TypeMappingLoader.GetMapping("datetime", DBEngineType.MSSQL);
+            var mapping = TypeMappingLoader.GetMapping("datetime", DBEngineType.SqlServer);
             Console.WriteLine("DATETIME -> CLR {0}, nullable {1}, Oracle {2}", mapping.CLRType, mapping.NullableCLRType, mapping.ORACLEType);
         }
     }

@@ -28,7 +28,7 @@ namespace SymeNix.SyncManager.Tests
 
         private DABase Base(string Query)
         {
-            return new DABase(m_StandIn.ConnectionString, DBEngineType.MSSQL) { Query = Query };
+            return new DABase(m_StandIn.ConnectionString, DBEngineType.SqlServer) { Query = Query };
         }
 
         private void Run(string Query)

@@ -76,7 +76,7 @@ namespace SymeNix.SyncManager.Tests
             dal.InsertTypesMapping("System.String", null, "VARCHAR", "VARCHAR2");
 
             Assert.Equal(2, TypeMappingLoader.Types.Count);
-            Assert.Equal("System.Int32", TypeMappingLoader.GetMapping("int", DBEngineType.MSSQL).CLRType);
+            Assert.Equal("System.Int32", TypeMappingLoader.GetMapping("int", DBEngineType.SqlServer).CLRType);
             Assert.Equal("System.String", TypeMappingLoader.GetMapping("Varchar2", DBEngineType.Oracle).CLRType);
             Assert.Null(TypeMappingLoader.GetMapping("xml", DBEngineType.SqlServer));
 

@@ -30,14 +30,14 @@ namespace SymeNix.SyncManager.MSMCommon.Business
         }
 
         /// <summary>
-        /// Matching is case-insensitive on the engine's own type name; an engine other than MSSQL
-        /// or ORACLE, or a name with no match, yields null.
+        /// Matching is case-insensitive on the engine's own type name; an engine other than SqlServer
+        /// or Oracle, or a name with no match, yields null.
         /// </summary>
         public static TypeMappingEx GetMapping(String Type, DBEngineType DbType)
         {
-            if (DbType == DBEngineType.MSSQL)
+            if (DbType == DBEngineType.SqlServer)
                 return Types.Find(t => t.SQLType.ToUpper() == Type.ToUpper());
-            else if (DbType == DBEngineType.ORACLE)
+            else if (DbType == DBEngineType.Oracle)
                 return Types.Find(t => t.ORACLEType.ToUpper() == Type.ToUpper());
             else
                 return null;

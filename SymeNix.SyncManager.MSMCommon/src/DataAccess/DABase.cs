@@ -129,12 +129,12 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
         public DbTransaction GetTransaction(String Name)
         {
             OpenConnection();
-            if (this.DBEngineType == DBEngineType.MSSQL)
+            if (this.DBEngineType == DBEngineType.SqlServer)
             {
                 var transaction = ((SqlConnection)m_Connection).BeginTransaction(Name);
                 return transaction;
             }
-            else if (this.DBEngineType == DBEngineType.ORACLE)
+            else if (this.DBEngineType == DBEngineType.Oracle)
             {
                 var transaction = ((OracleConnection)m_Connection).BeginTransaction();
                 return transaction;
@@ -143,7 +143,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
         }
 
         /// <summary>
-        /// For an engine other than MSSQL or ORACLE, neither connection nor command is created, so
+        /// For an engine other than SqlServer or Oracle, neither connection nor command is created, so
         /// later calls fail on the null command or connection.
         /// </summary>
         public DABase(string ConnectionString, DBEngineType DbType)
@@ -151,13 +151,13 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
             this.DBEngineType = DbType;
             try
             {
-                if (this.DBEngineType == DBEngineType.MSSQL)
+                if (this.DBEngineType == DBEngineType.SqlServer)
                 {
                     Connection = new SqlConnection(ConnectionString);
                     Command = new SqlCommand(string.Empty, (SqlConnection)Connection);
                     Command.CommandType = CommandType.Text;
                 }
-                else if (this.DBEngineType == DBEngineType.ORACLE)
+                else if (this.DBEngineType == DBEngineType.Oracle)
                 {
                     Connection = new OracleConnection(ConnectionString);
                     Command = new OracleCommand(string.Empty, (OracleConnection)Connection);
@@ -229,9 +229,9 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
                     throw new Exception(SymeNix.SyncManager.MSMCommon.Properties.Resources.DABASE0001);
 
                 DbDataAdapter Adapter = null;
-                // Any engine that is not MSSQL takes the Oracle branch, and the cast fails if the
+                // Any engine that is not SqlServer takes the Oracle branch, and the cast fails if the
                 // command is not an OracleCommand.
-                if (this.DBEngineType == DBEngineType.MSSQL)
+                if (this.DBEngineType == DBEngineType.SqlServer)
                     Adapter = new SqlDataAdapter((SqlCommand)Command);
                 else
                     Adapter = new OracleDataAdapter((OracleCommand)Command);
@@ -497,7 +497,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
                 // This overwrites the shared command's text and type, so a caller must set its
                 // query again before running a command that follows.
                 this.CommandType = System.Data.CommandType.Text;
-                if (this.DBEngineType == DBEngineType.MSSQL)
+                if (this.DBEngineType == DBEngineType.SqlServer)
                     this.Query = string.Format("DBCC Checkident ('{0}', reseed, 0)", (tableName ?? string.Empty).Replace("'", "''"));
                 else
                     this.Query = "TODO ORACLE";
@@ -630,9 +630,9 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
                     try
                     {
                         //Insere os parametros do tipo certo
-                        if (this.DBEngineType == DBEngineType.MSSQL)
+                        if (this.DBEngineType == DBEngineType.SqlServer)
                             propertiesFromDB.ForEach(f => { this.SetParameterValue(String.Format("@{0}", f.Name), f.GetValue(entity)); });
-                        else if (this.DBEngineType == DBEngineType.ORACLE)
+                        else if (this.DBEngineType == DBEngineType.Oracle)
                             propertiesFromDB.ForEach(f => { this.SetParameterValue(String.Format(":{0}", f.Name), f.GetValue(entity)); });
 
                         // The command is expected to return a positive value for an insert and a
@@ -704,9 +704,9 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
         /// </summary>
         public virtual void SetParameterValue(string Name, object Value)
         {
-            if (this.DBEngineType == DBEngineType.MSSQL)
+            if (this.DBEngineType == DBEngineType.SqlServer)
                 ((SqlCommand)Command).Parameters[Name].Value = Value != null ? Value : DBNull.Value;
-            else if (this.DBEngineType == DBEngineType.ORACLE)
+            else if (this.DBEngineType == DBEngineType.Oracle)
                 ((OracleCommand)Command).Parameters[Name].Value = Value != null ? Value : DBNull.Value;
         }
         #region Parameters Definitions

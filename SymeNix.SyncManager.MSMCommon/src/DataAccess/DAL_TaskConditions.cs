@@ -18,7 +18,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
     /// <summary>
     /// Always bound to the SQL Server engine; the connection string is passed straight to DABase.
     /// </summary>
-    public DAL_TaskConditions(string ConnectionString) : base(ConnectionString, DBEngineType.SQL) { }
+    public DAL_TaskConditions(string ConnectionString) : base(ConnectionString, DBEngineType.SqlServer) { }
 
     #region private methods
 

@@ -15,7 +15,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
   /// </summary>
   public class DAL_TypesMapping : DABase
   {
-    public DAL_TypesMapping(string ConnectionString) : base(ConnectionString, DBEngineType.SQL) { }
+    public DAL_TypesMapping(string ConnectionString) : base(ConnectionString, DBEngineType.SqlServer) { }
 
     #region private methods
 

@@ -1,16 +1,12 @@
 namespace SymeNix.SyncManager.MSMCommon.DataAccess
 {
     /// <summary>
-    /// The two engines DABase serves. Callers name them in several ways (MSSQL, SQL and SqlServer;
-    /// ORACLE and Oracle); the names of one engine share one value, so they pick the same branch.
+    /// The two engines DABase serves.
     /// </summary>
     public enum DBEngineType
     {
-        MSSQL = 0,
-        SQL = MSSQL,
-        SqlServer = MSSQL,
-        ORACLE = 1,
-        Oracle = ORACLE
+        SqlServer = 0,
+        Oracle = 1
     }
 
     /// <summary>
