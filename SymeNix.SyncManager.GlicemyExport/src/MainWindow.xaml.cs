@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml;
-using System.Xml.Serialization;
 using SymeNix.SyncManager.MSMCommon.DataAccess;
 using SymeNix.SyncManager.StudioService.Data;
 using Microsoft.Win32;
@@ -151,7 +150,6 @@ namespace SymeNix.SyncManager.GlicemyExport
                 outStream = new StreamWriter(fileName);
                 outStream.AutoFlush = true;
 
-                XmlSerializer serializer = new XmlSerializer(typeof(CenterData));
                 outStream.WriteLine("<CenterData xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://syncservice.example/SyncService\">");
                 outStream.WriteLine("<Patients>");
 
@@ -236,51 +234,48 @@ namespace SymeNix.SyncManager.GlicemyExport
                     saveDialog.Title = "Selezionare il file csv di destinazione";
                     if (saveDialog.ShowDialog() == true)
                     {
-                        using (StringWriter sw = new StringWriter())
+                        CenterData outResult;
+                        using (FileStream fstream = File.OpenRead(fileDialog.FileName))
                         {
-                            CenterData outResult;
-                            using (FileStream fstream = File.OpenRead(fileDialog.FileName))
-                            {
-                                DataContractSerializer deserializer = new DataContractSerializer(typeof(CenterData));
-                                outResult = (CenterData)deserializer.ReadObject(fstream);
-                            }
-
-                            using (StreamWriter strwriter = new StreamWriter(saveDialog.FileName))
-                            {
-                                strwriter.AutoFlush = true;
-                                string headerString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}{0}{11}{0}{12}{0}",
-                                                            CultureInfo.CurrentCulture.TextInfo.ListSeparator, "PatientCode", "CenterName", "CodiceAMD", "Gender", "Year Of Birth",
-                                                            "Min Value Pre Meal", "Max Value Pre Meal", "Min Value Post Meal", "Max Value Post Meal",
-                                                            "Glicemy Date", "Glicemy Tag", "Glicemy Value");
-
-                                Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt => headerString += string.Format("Start {1}{0}End {1}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, mt));
-
-                                strwriter.WriteLine(headerString);
-
-                                outResult.Patients.ForEach(patient =>
-                                {
-                                    string patientString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}",
-                                                             CultureInfo.CurrentCulture.TextInfo.ListSeparator, patient.PatientCode, patient.CenterName, patient.CodiceAMD, patient.Gender, patient.YearOfBirth,
-                                                             patient.MinValuePreMeal, patient.MaxValuePreMeal, patient.MinValuePostMeal, patient.MaxValuePostMeal);
-
-                                    string mealString = string.Empty;
-                                    Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt =>
-                                    {
-                                        MealSetting ms = patient.MealSettings.FirstOrDefault<MealSetting>(pmt => ((object)pmt.MealType).ToString() == mt);
-                                        mealString += string.Format("{1}{0}{2}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, ms != null ? ms.StartTime.ToString() : string.Empty, ms != null ? ms.EndTime.ToString() : string.Empty);
-                                    });
-
-                                    patient.GlicemyDatas.ForEach(glicemy =>
-                                    {
-                                        string glicemyString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}",
-                                                                CultureInfo.CurrentCulture.TextInfo.ListSeparator, patientString, glicemy.Date, glicemy.Tag, glicemy.Value, mealString);
-
-                                        strwriter.WriteLine(glicemyString);
-                                    });
-                                });
-                            }
-                            MessageBox.Show("Conversione effettuata con successo", "", MessageBoxButton.OK, MessageBoxImage.Information);
+                            DataContractSerializer deserializer = new DataContractSerializer(typeof(CenterData));
+                            outResult = (CenterData)deserializer.ReadObject(fstream);
                         }
+
+                        using (StreamWriter strwriter = new StreamWriter(saveDialog.FileName))
+                        {
+                            strwriter.AutoFlush = true;
+                            string headerString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}{0}{11}{0}{12}{0}",
+                                                        CultureInfo.CurrentCulture.TextInfo.ListSeparator, "PatientCode", "CenterName", "CodiceAMD", "Gender", "Year Of Birth",
+                                                        "Min Value Pre Meal", "Max Value Pre Meal", "Min Value Post Meal", "Max Value Post Meal",
+                                                        "Glicemy Date", "Glicemy Tag", "Glicemy Value");
+
+                            Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt => headerString += string.Format("Start {1}{0}End {1}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, mt));
+
+                            strwriter.WriteLine(headerString);
+
+                            outResult.Patients.ForEach(patient =>
+                            {
+                                string patientString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}",
+                                                         CultureInfo.CurrentCulture.TextInfo.ListSeparator, patient.PatientCode, patient.CenterName, patient.CodiceAMD, patient.Gender, patient.YearOfBirth,
+                                                         patient.MinValuePreMeal, patient.MaxValuePreMeal, patient.MinValuePostMeal, patient.MaxValuePostMeal);
+
+                                string mealString = string.Empty;
+                                Enum.GetNames(typeof(MealTypes)).ToList<string>().ForEach(mt =>
+                                {
+                                    MealSetting ms = patient.MealSettings.FirstOrDefault<MealSetting>(pmt => pmt.MealType.ToString() == mt);
+                                    mealString += string.Format("{1}{0}{2}{0}", CultureInfo.CurrentCulture.TextInfo.ListSeparator, ms != null ? ms.StartTime.ToString() : string.Empty, ms != null ? ms.EndTime.ToString() : string.Empty);
+                                });
+
+                                patient.GlicemyDatas.ForEach(glicemy =>
+                                {
+                                    string glicemyString = string.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}",
+                                                            CultureInfo.CurrentCulture.TextInfo.ListSeparator, patientString, glicemy.Date, glicemy.Tag, glicemy.Value, mealString);
+
+                                    strwriter.WriteLine(glicemyString);
+                                });
+                            });
+                        }
+                        MessageBox.Show("Conversione effettuata con successo", "", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }
             }
@@ -657,7 +652,7 @@ namespace SymeNix.SyncManager.GlicemyExport
 
         public string CodificaPws(string pws)
         {
-            string RetVaue = string.Empty;
+            string RetValue = string.Empty;
             try
             {
                 string Password = "";
@@ -674,13 +669,13 @@ namespace SymeNix.SyncManager.GlicemyExport
                     x = Convert.ToChar(xInt);
                     Result = Result + x;
                 }
-                RetVaue = Result;
+                RetValue = Result;
             }
             catch (Exception)
             {
                 throw;
             }
-            return RetVaue;
+            return RetValue;
         }
 
         private void This_Closing(object sender, System.ComponentModel.CancelEventArgs e)
