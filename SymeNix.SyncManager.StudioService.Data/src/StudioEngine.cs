@@ -454,7 +454,7 @@ namespace SymeNix.SyncManager.StudioService.Data
             // Column names in day order. They must match MealTypes names for Enum.Parse. Night
             // appears again at the end so Bedtime can take its end time from it.
             var Keys = new List<string> { "Night", "Sunrise", "PreBreakfast", "PostBreakfast", "MorningSnack", "PreLunch", "PostLunch", "AfternoonSnack", "PreDinner", "PostDinner", "Bedtime", "Night" };
-            var MealSetting = new List<MealSetting>();
+            var MealSettings = new List<MealSetting>();
             Queue<string> FifoKeys = null;
             if (m_DataAccess.DBEngineType == DBEngineType.SqlServer)
             {
@@ -504,7 +504,7 @@ namespace SymeNix.SyncManager.StudioService.Data
                             // When the trailing Night becomes the start, Peek on the empty queue
                             // throws. The catch then ends the row because the queue is
                             // empty. A bad value in a column also drops only that setting.
-                            MealSetting.Add(ms);
+                            MealSettings.Add(ms);
                         }
                         catch (Exception)
                         {
@@ -518,14 +518,14 @@ namespace SymeNix.SyncManager.StudioService.Data
                 }
             }
 
-            return MealSetting;
+            return MealSettings;
         }
 
         private List<MealSetting> ExtractCenterMealSettingsData()
         {
             // Same column walk as ExtractMealSettingsData, without removing a ToDay parameter.
             var Keys = new List<string> { "Night", "Sunrise", "PreBreakfast", "PostBreakfast", "MorningSnack", "PreLunch", "PostLunch", "AfternoonSnack", "PreDinner", "PostDinner", "Bedtime", "Night" };
-            var MealSetting = new List<MealSetting>();
+            var MealSettings = new List<MealSetting>();
             Queue<string> FifoKeys = null;
 
             m_DataAccess.Query = m_Queries["MealSetting"];
@@ -557,7 +557,7 @@ namespace SymeNix.SyncManager.StudioService.Data
                             }
                             curKey = FifoKeys.Peek();
                             ms.EndTime = TimeSpan.FromMinutes(Convert.ToInt32(dR[curKey]));
-                            MealSetting.Add(ms);
+                            MealSettings.Add(ms);
                         }
                         catch (Exception)
                         {
@@ -569,7 +569,7 @@ namespace SymeNix.SyncManager.StudioService.Data
                 }
             }
 
-            return MealSetting;
+            return MealSettings;
         }
         #endregion
 
@@ -618,13 +618,11 @@ namespace SymeNix.SyncManager.StudioService.Data
             return x;
         }
 
-        public string GetXml(CenterData Studio)
+        public string GetXml(CenterData Center)
         {
             try
             {
                 string x = String.Empty;
-
-                Dictionary<int, List<GlicemyData>> backup = new Dictionary<int, List<GlicemyData>>();
 
                 DataContractSerializer ser = new DataContractSerializer(typeof(CenterData));
                 using (StringWriter sw = new StringWriter())
@@ -632,7 +630,7 @@ namespace SymeNix.SyncManager.StudioService.Data
                     using (XmlTextWriter xw = new XmlTextWriter(sw))
                     {
                         xw.Formatting = Formatting.Indented;
-                        ser.WriteObject(xw, Studio);
+                        ser.WriteObject(xw, Center);
 
                         x = sw.GetStringBuilder().ToString();
                     }

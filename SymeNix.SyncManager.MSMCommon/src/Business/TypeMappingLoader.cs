@@ -48,8 +48,8 @@ namespace SymeNix.SyncManager.MSMCommon.Business
             // Reads the static ConnectionString field or, where it is not set, the
             // "MSMConnectionString" entry from configuration; a missing entry then throws a
             // NullReferenceException here.
-            var dalF = new DAL_TypesMapping(ConnectionString ?? ConfigurationManager.ConnectionStrings["MSMConnectionString"].ConnectionString);
-            var list = dalF.SelectTypesMappingAll();
+            var dal = new DAL_TypesMapping(ConnectionString ?? ConfigurationManager.ConnectionStrings["MSMConnectionString"].ConnectionString);
+            var list = dal.SelectTypesMappingAll();
 
             LoadMappings(list);
         }

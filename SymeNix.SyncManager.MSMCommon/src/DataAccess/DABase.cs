@@ -131,13 +131,11 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
             OpenConnection();
             if (this.DBEngineType == DBEngineType.SqlServer)
             {
-                var transaction = ((SqlConnection)m_Connection).BeginTransaction(Name);
-                return transaction;
+                return ((SqlConnection)m_Connection).BeginTransaction(Name);
             }
             else if (this.DBEngineType == DBEngineType.Oracle)
             {
-                var transaction = ((OracleConnection)m_Connection).BeginTransaction();
-                return transaction;
+                return ((OracleConnection)m_Connection).BeginTransaction();
             }
             return null;
         }
@@ -472,7 +470,7 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
             // GetCallingAssembly is the caller of this method, so calling it through another
             // helper method in this assembly would look in the wrong assembly.
             var assembly = System.Reflection.Assembly.GetCallingAssembly();
-            string resourceName = string.Format(QueryName + ".sql");
+            string resourceName = QueryName + ".sql";
             string SQL = string.Empty;
 
             // An unknown resource name gives a null stream, and the StreamReader constructor then
@@ -1022,11 +1020,11 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
             return utf8.GetString(decode);
         }
 
-        private byte[] Transform(byte[] input, ICryptoTransform cryptoTransofm)
+        private byte[] Transform(byte[] input, ICryptoTransform cryptoTransform)
         {
             // create the stream
             MemoryStream mStream = new MemoryStream();
-            CryptoStream cStream = new CryptoStream(mStream, cryptoTransofm, CryptoStreamMode.Write);
+            CryptoStream cStream = new CryptoStream(mStream, cryptoTransform, CryptoStreamMode.Write);
             //write data in the crypto stream
             cStream.Write(input, 0, input.Length);
             // FlushFinalBlock writes the last padded block; without it the output would lose the
