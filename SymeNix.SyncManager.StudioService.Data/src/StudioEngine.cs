@@ -451,11 +451,6 @@ namespace SymeNix.SyncManager.StudioService.Data
 
         private List<MealSetting> ExtractMealSettingsData()
         {
-            // Column names in day order. They must match MealTypes names for Enum.Parse. Night
-            // appears again at the end so Bedtime can take its end time from it.
-            var Keys = new List<string> { "Night", "Sunrise", "PreBreakfast", "PostBreakfast", "MorningSnack", "PreLunch", "PostLunch", "AfternoonSnack", "PreDinner", "PostDinner", "Bedtime", "Night" };
-            var MealSettings = new List<MealSetting>();
-            Queue<string> FifoKeys = null;
             if (m_DataAccess.DBEngineType == DBEngineType.SqlServer)
             {
                 // Removes the ToDay parameter added by ExtractPatientData, so this must run after
@@ -466,6 +461,21 @@ namespace SymeNix.SyncManager.StudioService.Data
             {
                 m_DataAccess.Command.Parameters.Remove(m_DataAccess.Command.Parameters[":ToDay"]);
             }
+
+            return ExtractCenterMealSettingsData();
+        }
+
+        /// <summary>
+        /// Reads the settings with the parameters bound on the shared command; ExtractMealSettingsData
+        /// removes its ToDay parameter first.
+        /// </summary>
+        private List<MealSetting> ExtractCenterMealSettingsData()
+        {
+            // Column names in day order. They must match MealTypes names for Enum.Parse. Night
+            // appears again at the end so Bedtime can take its end time from it.
+            var Keys = new List<string> { "Night", "Sunrise", "PreBreakfast", "PostBreakfast", "MorningSnack", "PreLunch", "PostLunch", "AfternoonSnack", "PreDinner", "PostDinner", "Bedtime", "Night" };
+            var MealSettings = new List<MealSetting>();
+            Queue<string> FifoKeys = null;
             m_DataAccess.Query = m_Queries["MealSetting"];
 
             using (var dR = m_DataAccess.ExecuteReader())
@@ -510,57 +520,6 @@ namespace SymeNix.SyncManager.StudioService.Data
                         {
                             // An error before any Dequeue (a null IdAna, a missing column) drops
                             // the key at the head, so the row still ends.
-                            if (FifoKeys.Count == keysLeft)
-                                FifoKeys.Dequeue();
-                        }
-
-                    }
-                }
-            }
-
-            return MealSettings;
-        }
-
-        private List<MealSetting> ExtractCenterMealSettingsData()
-        {
-            // Same column walk as ExtractMealSettingsData, without removing a ToDay parameter.
-            var Keys = new List<string> { "Night", "Sunrise", "PreBreakfast", "PostBreakfast", "MorningSnack", "PreLunch", "PostLunch", "AfternoonSnack", "PreDinner", "PostDinner", "Bedtime", "Night" };
-            var MealSettings = new List<MealSetting>();
-            Queue<string> FifoKeys = null;
-
-            m_DataAccess.Query = m_Queries["MealSetting"];
-
-            using (var dR = m_DataAccess.ExecuteReader())
-            {
-                while (dR.Read())
-                {
-                    FifoKeys = new Queue<string>(Keys);
-                    MealSetting ms = null;
-                    var curKey = string.Empty;
-                    while (FifoKeys.Count != 0)
-                    {
-                        var keysLeft = FifoKeys.Count;
-                        try
-                        {
-                            ms = new MealSetting();
-                            ms.IdAna = Convert.ToInt32(dR["IdAna"]);
-                            while (dR[FifoKeys.Peek()] == DBNull.Value)
-                            {
-                                curKey = FifoKeys.Dequeue();
-                            }
-                            curKey = FifoKeys.Dequeue();
-                            ms.MealType = (MealTypes)Enum.Parse(typeof(MealTypes), curKey);
-                            ms.StartTime = TimeSpan.FromMinutes(Convert.ToInt32(dR[curKey]));
-                            while (dR[FifoKeys.Peek()] == DBNull.Value)
-                            {
-                                curKey = FifoKeys.Dequeue();
-                            }
-                            curKey = FifoKeys.Peek();
-                            ms.EndTime = TimeSpan.FromMinutes(Convert.ToInt32(dR[curKey]));
-                            MealSettings.Add(ms);
-                        }
-                        catch (Exception)
-                        {
                             if (FifoKeys.Count == keysLeft)
                                 FifoKeys.Dequeue();
                         }
