@@ -520,15 +520,8 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
                 // object's constructor.
                 Properties.ForEach(prop =>
                 {
-                    try
-                    {
-                        if (Reader[prop.Name] != DBNull.Value)
-                            prop.SetValue(Destination, Reader[prop.Name], null);
-                    }
-                    catch (Exception)
-                    {
-                        throw;
-                    }
+                    if (Reader[prop.Name] != DBNull.Value)
+                        prop.SetValue(Destination, Reader[prop.Name], null);
                 });
                 return Destination;
             }
@@ -548,27 +541,20 @@ namespace SymeNix.SyncManager.MSMCommon.DataAccess
             {
                 Properties.ForEach(prop =>
                 {
-                    try
+                    if (Reader[prop.Name] != DBNull.Value)
                     {
-                        if (Reader[prop.Name] != DBNull.Value)
+                        System.Type t = prop.PropertyType;
+
+                        // Check whether a property is nullable 
+                        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>))
                         {
-                            System.Type t = prop.PropertyType;
-
-                            // Check whether a property is nullable 
-                            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>))
-                            {
-                                // Convert.ChangeType cannot target Nullable<T>, so it converts to
-                                // the underlying T and the boxed value is then assigned to the
-                                // nullable property.
-                                t = prop.PropertyType.GetGenericArguments()[0];
-                            }
-
-                            prop.SetValue(Destination, Convert.ChangeType(Reader[prop.Name], t), null);
+                            // Convert.ChangeType cannot target Nullable<T>, so it converts to
+                            // the underlying T and the boxed value is then assigned to the
+                            // nullable property.
+                            t = prop.PropertyType.GetGenericArguments()[0];
                         }
-                    }
-                    catch (Exception)
-                    {
-                        throw;
+
+                        prop.SetValue(Destination, Convert.ChangeType(Reader[prop.Name], t), null);
                     }
                 });
                 return Destination;
